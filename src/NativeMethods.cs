@@ -1,0 +1,11 @@
+using System.Windows.Interop;
+
+namespace InputMapper
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    class NativeMethods
+    {
+    }
+}
