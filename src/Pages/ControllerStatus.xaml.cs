@@ -273,12 +273,14 @@ namespace InputMapper.Pages
             Global.Save();
             Global.ProfileUpdate(this, filename);
             MainWindow window = (MainWindow)System.Windows.Application.Current.MainWindow;
+            window.MainFrame.Navigate(new Profile(filename));
         }
         private void BNEditProfile_Click(object sender, RoutedEventArgs e)
         {
             if(ProfileSelector.SelectedItem.ToString() != "[Auto Sense]" && ProfileSelector.SelectedItem.ToString() != "[Default]" && ProfileSelector.SelectedItem.ToString() != "────────────────────────────")
             {
                 MainWindow window = (MainWindow)System.Windows.Application.Current.MainWindow;
+                window.MainFrame.Navigate(new Profile(ProfileSelector.SelectedItem.ToString()));
             }
         }
     }

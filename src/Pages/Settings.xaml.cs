@@ -31,29 +31,13 @@ namespace InputMapper.Pages
         }
 
         /// <summary>
-        /// The state is just whether a "DS4Windows" value exists under the per-user Run key;
-        /// reading never checks what that value contains.
+        /// The per-user Run registry value that Global.StartWithWindows reads and writes, which the
+        /// web remote sets too.
         /// </summary>
         private bool _StartWithWindows
         {
-            set
-            {
-                var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-
-                // The path is quoted so a location containing spaces is still run as one command
-                // at logon. DeleteValue with false does not throw when the value is already gone.
-                if (value)
-                    key.SetValue("DS4Windows", "\"" + Assembly.GetExecutingAssembly().Location + "\"");
-                else key.DeleteValue("DS4Windows", false);
-            }
-            get
-            {
-                var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", false);
-
-                if (key.GetValue("DS4Windows") != null)
-                    return true;
-                else return false;
-            }
+            set { Global.StartWithWindows = value; }
+            get { return Global.StartWithWindows; }
         }
 
         /// <summary>
@@ -136,6 +120,12 @@ namespace InputMapper.Pages
         private void LoadSetings()
         {
             StartWithWindows.IsChecked = _StartWithWindows;
+            StartMinimized.IsChecked = Global.getStartMinimized();
+            UseExclusiveMode.IsChecked = Global.getUseExclusiveMode();
+            CBDisconnectOnExit.IsChecked = Global.DisconnectControllersOnExit;
+            notifyInfo.IsChecked = Global.notifyInfo;
+            notifyWarning.IsChecked = Global.notifyWarning;
+            notifyHExceptions.IsChecked = Global.notifyHException;
             // Setting IsChecked does not raise Click, so loading never writes the registry.
             // Setting Text below does raise TextChanged, which saves once per box.
             CBShell.IsChecked = UseAsShell;

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using DS4Control;
+using DS4Library;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Controllers.Tests
+{
+    /// <summary>
+    /// Each test gets its own settings folder and no connected controllers.
+    /// </summary>
+    public abstract class TestBase : IDisposable
+    {
+        protected readonly string folder = Path.Combine(Path.GetTempPath(), "controllers-tests-" + Guid.NewGuid().ToString("N"));
+
+        protected TestBase()
+        {
+            Directory.CreateDirectory(folder);
+            Global.appdatapath = folder;
+            DS4Devices.DisconnectAll();
+            Global.getControlRef().Stop();
+        }
+
+        public virtual void Dispose()
+        {
+            DS4Devices.DisconnectAll();
+            Directory.Delete(folder, true);
+        }
+
+        protected static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
