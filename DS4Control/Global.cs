@@ -52,7 +52,19 @@ namespace DS4Control
         public static void setUseExclusiveMode(bool value) { useExclusiveMode = value; }
         public static bool getUseExclusiveMode() { return useExclusiveMode; }
         public static void setCheckForUpdates(bool value) { checkForUpdates = value; }
-        public static void setDefaultProfile(string name) { defaultProfile = name; }
+        /// <summary>
+        /// The slots on "[Default]" or "[Auto Sense]" load the new default at once.
+        /// </summary>
+        public static void setDefaultProfile(string name)
+        {
+            defaultProfile = name;
+            for (int slot = 0; slot < LoadedProfile.Length; slot++)
+            {
+                if (getActiveProfile(slot) == "[Default]" || getActiveProfile(slot) == "[Auto Sense]")
+                    LoadProfile(slot);
+            }
+        }
+
         public static string getDefaultProfile() { return defaultProfile; }
 
         /// <summary>

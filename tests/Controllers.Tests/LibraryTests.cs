@@ -69,7 +69,7 @@ namespace Controllers.Tests
         }
 
         [Fact]
-        public void LoadProfileFollowsTheDefaultAndGivesABlankProfileForAMissingFile()
+        public void ProfilesOnTheDefaultFollowItAndAMissingFileGivesABlankProfile()
         {
             Profile saved = new Profile();
             saved.LeftStickOffset = 7;
@@ -81,9 +81,8 @@ namespace Controllers.Tests
             Assert.Equal("[Default]", Global.LoadedProfile[0].Name);
             Assert.Equal(0, Global.LoadedProfile[0].LeftStickOffset);
 
-            Global.setDefaultProfile("Saved");
             Global.setActiveProfile(0, "[Auto Sense]");
-            Global.LoadProfile(0);
+            Global.setDefaultProfile("Saved");
             Assert.Equal(7, Global.LoadedProfile[0].LeftStickOffset);
 
             Global.setActiveProfile(0, "Gone");
