@@ -186,11 +186,14 @@ namespace DS4Control
             LoadedProfile[slot] = Profile.Load(name);
         }
 
+        /// <summary>
+        /// Reloads the slots on that profile, chosen or as the default, and tells Home.
+        /// </summary>
         public static void ProfileUpdate(object sender, string name)
         {
             for (int slot = 0; slot < LoadedProfile.Length; slot++)
             {
-                if (getActiveProfile(slot) == name)
+                if (getActiveProfile(slot) == name || LoadedProfile[slot].Name == name)
                     LoadProfile(slot);
             }
             ControllerStatusChanged(sender);

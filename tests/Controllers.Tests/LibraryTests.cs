@@ -96,6 +96,8 @@ namespace Controllers.Tests
         {
             Global.setActiveProfile(1, "Edited");
             Global.setActiveProfile(2, "Other");
+            Global.setActiveProfile(3, "[Default]");
+            Global.setDefaultProfile("Edited");
             Global.LoadProfile(1);
             Global.LoadProfile(2);
             Profile edited = new Profile();
@@ -112,6 +114,7 @@ namespace Controllers.Tests
             Global.ControllerStatusChange -= counter;
 
             Assert.Equal(4, Global.LoadedProfile[1].RightStickOffset);
+            Assert.Equal(4, Global.LoadedProfile[3].RightStickOffset);
             Assert.Equal(0, Global.LoadedProfile[2].RightStickOffset);
             Assert.Equal(1, raised);
         }

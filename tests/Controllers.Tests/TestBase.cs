@@ -11,7 +11,8 @@ using Xunit;
 namespace Controllers.Tests
 {
     /// <summary>
-    /// Each test gets its own settings folder and no connected controllers.
+    /// Each test gets its own settings folder, the default profile in every slot and no connected
+    /// controllers.
     /// </summary>
     public abstract class TestBase : IDisposable
     {
@@ -21,6 +22,12 @@ namespace Controllers.Tests
         {
             Directory.CreateDirectory(folder);
             Global.appdatapath = folder;
+            for (int slot = 0; slot < 4; slot++)
+            {
+                Global.profilePath[slot] = "[Default]";
+                Global.setActiveProfile(slot, null);
+            }
+            Global.setDefaultProfile("[Default]");
             DS4Devices.DisconnectAll();
             Global.getControlRef().Stop();
         }
