@@ -18,10 +18,9 @@ namespace DS4Control
     public static class Macros
     {
         /// <summary>
-        /// Key and Keyboard both name a key sent by key code, Scan and DirectInput a key sent by
-        /// scancode.
+        /// Keyboard is a key sent by key code, DirectInput a key sent by scancode.
         /// </summary>
-        public enum ActionType { Controller, Keyboard, DirectInput, Mouse, None, Action, Function, Key = Keyboard, Scan = DirectInput }
+        public enum ActionType { Controller, Keyboard, DirectInput, Mouse, None, Action, Function }
 
         public enum FunctionType { Start = 0, Toggle, Pause, WaitForRelease, WaitForRetrigger, LoopBegin, LoopEnd, ProfileChange, AdjustAxis, LightbarColor, LightbarMode }
 

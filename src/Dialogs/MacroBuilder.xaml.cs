@@ -160,16 +160,16 @@ namespace InputMapper.Dialogs
 
         private void KeyboardKey(object sender, RoutedEventArgs e)
         {
-            // The same key code is stored either way; only ActionType tells Key apart from Scan.
+            // The same key code is stored either way; only ActionType tells Keyboard apart from DirectInput.
             if (!Scancode.IsChecked.Value)
             {
-                MacroList.Items.Add(new keyEvent(ActionType.Key, 0, Macros.keyToKeyCode((sender as Button).Content.ToString()).ToString(),
+                MacroList.Items.Add(new keyEvent(ActionType.Keyboard, 0, Macros.keyToKeyCode((sender as Button).Content.ToString()).ToString(),
                     (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press")) ? true : false,
                     (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")) ? true : false));
             }
             else
             {
-                MacroList.Items.Add(new keyEvent(ActionType.Scan, 0, Macros.keyToKeyCode((sender as Button).Content.ToString()).ToString(),
+                MacroList.Items.Add(new keyEvent(ActionType.DirectInput, 0, Macros.keyToKeyCode((sender as Button).Content.ToString()).ToString(),
                     (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press")) ? true : false,
                     (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")) ? true : false));
             }
@@ -401,7 +401,7 @@ namespace InputMapper.Dialogs
         private void AddVirtualKey(object sender, RoutedEventArgs e)
         {
             //we add virtual key tags as our macro key codes
-            MacroList.Items.Add(new keyEvent(ActionType.Key, 0, (sender as Button).Tag.ToString(), true, true));
+            MacroList.Items.Add(new keyEvent(ActionType.Keyboard, 0, (sender as Button).Tag.ToString(), true, true));
             SetIndent();
 
             if (MacroList.Items.Count > 0)

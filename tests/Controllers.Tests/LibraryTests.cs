@@ -42,7 +42,7 @@ namespace Controllers.Tests
         public void ProfileIsSavedAndLoadedBack()
         {
             Profile profile = new Profile();
-            profile.Mappings[(int)DS4Controls.Cross] = new keyEvent(ActionType.Key, FunctionType.Start, "A", true, true);
+            profile.Mappings[(int)DS4Controls.Cross] = new keyEvent(ActionType.Keyboard, FunctionType.Start, "A", true, true);
             Macro macro = new Macro();
             macro.Commands.Add(new keyEvent(ActionType.Function, FunctionType.Pause, "0.5", false, false));
             macro.Triggers.Add(DS4Controls.L1);
