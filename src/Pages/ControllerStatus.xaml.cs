@@ -254,6 +254,7 @@ namespace InputMapper.Pages
             Global.setAProfile(ControllerID, e.AddedItems[0].ToString());
             Global.Save();
             Global.LoadProfile(ControllerID);
+            Global.ControllerStatusChanged(this);
         }
 
         private void BTDisconnect_Click(object sender, RoutedEventArgs e)
