@@ -22,10 +22,6 @@ namespace DS4Control
         public string LightbarColor = "#FF0000FF";
         public double LeftStickOffset, RightStickOffset;
 
-        public Profile()
-        {
-        }
-
         private static string FileOf(string name)
         {
             return Path.Combine(Global.appdatapath, "Profiles", name + ".xml");

@@ -42,12 +42,12 @@ namespace DS4Library
         /// <summary>
         /// The sticks as last read from the device.
         /// </summary>
-        public DS4State State { get; } = new DS4State();
+        private readonly DS4State current = new DS4State();
 
         /// <summary>
         /// The gyro and accelerometer as last read from the device.
         /// </summary>
-        public DS4StateExposed Motion { get; } = new DS4StateExposed();
+        private readonly DS4StateExposed motion = new DS4StateExposed();
 
         public bool IsAlive()
         {
@@ -56,21 +56,21 @@ namespace DS4Library
 
         public DS4State getCurrentState()
         {
-            return State;
+            return current;
         }
 
         public void getExposedState(DS4StateExposed exposed, DS4State state)
         {
-            state.oLX = State.oLX;
-            state.oLY = State.oLY;
-            state.oRX = State.oRX;
-            state.oRY = State.oRY;
-            exposed.GyroX = Motion.GyroX;
-            exposed.GyroY = Motion.GyroY;
-            exposed.GyroZ = Motion.GyroZ;
-            exposed.AccelX = Motion.AccelX;
-            exposed.AccelY = Motion.AccelY;
-            exposed.AccelZ = Motion.AccelZ;
+            state.oLX = current.oLX;
+            state.oLY = current.oLY;
+            state.oRX = current.oRX;
+            state.oRY = current.oRY;
+            exposed.GyroX = motion.GyroX;
+            exposed.GyroY = motion.GyroY;
+            exposed.GyroZ = motion.GyroZ;
+            exposed.AccelX = motion.AccelX;
+            exposed.AccelY = motion.AccelY;
+            exposed.AccelZ = motion.AccelZ;
         }
 
         public void DisconnectBT()

@@ -77,7 +77,6 @@ namespace HybridDSP.Net.HTTP
         private readonly IHTTPRequestHandlerFactory factory;
         private readonly int port;
         private TcpListener listener;
-        private Thread acceptThread;
 
         public HTTPServer(IHTTPRequestHandlerFactory factory, int port)
         {
@@ -89,8 +88,7 @@ namespace HybridDSP.Net.HTTP
         {
             listener = new TcpListener(IPAddress.Any, port);
             listener.Start();
-            acceptThread = new Thread(AcceptLoop) { IsBackground = true };
-            acceptThread.Start();
+            new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
 
         public void Stop()
