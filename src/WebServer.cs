@@ -126,8 +126,8 @@ namespace InputMapper
                     using (var sr = new StreamReader( Stream ) )
                     {
                         string output = sr.ReadToEnd();
-                        output = Regex.Replace(output, @"\$\[(.*)\]", match => _requestURI.QueryPairs[match.Groups[1].Value]);
-                        output = Regex.Replace(output, @"<!--Include:(.*)-->", match => Encoding.UTF8.GetString(openText(new RequestUri(match.Groups[1].Value)).ToArray()));
+                        output = Regex.Replace(output, @"\$\[(.*?)\]", match => HttpUtility.HtmlEncode(_requestURI.QueryPairs[match.Groups[1].Value]));
+                        output = Regex.Replace(output, @"<!--Include:(.*?)-->", match => Encoding.UTF8.GetString(openText(new RequestUri(match.Groups[1].Value)).ToArray()));
                         byte[] byteArray = Encoding.UTF8.GetBytes(output);
                         MemoryStream stream = new MemoryStream(byteArray);
                         stream.CopyTo(outStream);
@@ -274,7 +274,7 @@ namespace InputMapper
                         Trace.TraceError("500:Function " + Path.GetFileNameWithoutExtension(_requestURI.LocalPath) + " does not exist");
                     }
 
-                    byte[] bresponse = System.Text.Encoding.ASCII.GetBytes(outString);
+                    byte[] bresponse = System.Text.Encoding.UTF8.GetBytes(outString);
                     MemoryStream stream = new MemoryStream(bresponse);
                     response.SendBuffer(stream.ToArray(), "application/xml");
                 }

@@ -65,6 +65,7 @@ namespace Controllers.Tests
             Assert.Equal(200, answer.Item1);
             Assert.Contains("<p>Hello Ann</p>", answer.Item2);
             Assert.Contains("<p>included part</p>", answer.Item2);
+            Assert.Contains("<p>Hello R&amp;D &lt;team&gt;</p>", Get("/test.html?name=R%26D%20%3Cteam%3E").Item2);
         }
 
         [Fact]
