@@ -63,6 +63,20 @@ namespace InputMapper.Pages
         }
 
         /// <summary>
+        /// The timer runs only while the page is shown: unloading stops it, so the page is not kept
+        /// alive by it, and loading starts it again.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            dispatcherTimer.Start();
+        }
+
+        private void Page_Unloaded(object sender, RoutedEventArgs e)
+        {
+            StopListening();
+        }
+
+        /// <summary>
         /// The slider's range only ever widens to fit a value and never shrinks back, so one large
         /// spike keeps the scale stretched.
         /// </summary>
@@ -81,8 +95,8 @@ namespace InputMapper.Pages
         }
 
         /// <summary>
-        /// Runs every 100 ms. Once the device is missing or not alive, the timer stops, and nothing
-        /// here starts it again, so the page stays frozen from then on.
+        /// Runs every 100 ms. Once the device is missing or not alive, the timer stops, and only
+        /// loading the page again starts it, so until then the page stays frozen.
         /// </summary>
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {

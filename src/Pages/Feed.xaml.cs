@@ -43,8 +43,14 @@ namespace InputMapper.Pages
                 XmlDocument doc = new XmlDocument();
                 // With no resolver, external DTDs and entities in the feed are not fetched.
                 doc.XmlResolver = null;
-                doc.Load(s);
-                s.Close();
+                try
+                {
+                    doc.Load(s);
+                }
+                finally
+                {
+                    s.Close();
+                }
 
                 foreach (XmlNode node in doc.SelectNodes("./rss/channel/item"))
                 {
@@ -95,6 +101,8 @@ namespace InputMapper.Pages
     /// </summary>
     public class RichTextBoxHelper : DependencyObject
     {
+        private static bool writingBack;
+
         public static string GetDocumentXaml(DependencyObject obj)
         {
             return (string)obj.GetValue(DocumentXamlProperty);
@@ -110,6 +118,9 @@ namespace InputMapper.Pages
             BindsTwoWayByDefault = true,
             PropertyChangedCallback = (obj, e) =>
             {
+                // The string written back from the document's own edits leaves the document as it is.
+                if (writingBack)
+                    return;
                 RichTextBox richTextBox = (RichTextBox)obj;
                 string xaml = GetDocumentXaml(richTextBox);
                 FlowDocument doc = new FlowDocument();
@@ -125,9 +136,9 @@ namespace InputMapper.Pages
                     {
                         MemoryStream buffer = new MemoryStream();
                         range.Save(buffer, DataFormats.Xaml);
-                        // Writing back raises the changed callback again, which rebuilds the
-                        // document from the saved string.
+                        writingBack = true;
                         SetDocumentXaml(richTextBox, Encoding.UTF8.GetString(buffer.ToArray()));
+                        writingBack = false;
                     }
                 };
             }

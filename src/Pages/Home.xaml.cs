@@ -67,6 +67,7 @@ namespace InputMapper.Pages
             // update.
             if (ControllerStack.Dispatcher.CheckAccess())
             {
+                SignalStrength1.Source = null;
                 if (Global.getDeviceRef(0) != null)
                 {
                     // The slot is shown as soon as a device is present. The connection-type check
@@ -81,14 +82,14 @@ namespace InputMapper.Pages
                             // The signal image is picked by file name from the Signal value. A
                             // Signal of 3 loads Icons/SignalStrength/3.png, so an image must exist
                             // for every value Signal can take. This image is only set on a BT
-                            // connection.
+                            // connection; above, every update clears it first.
                             SignalStrength1.Source = new BitmapImage(new Uri("pack://application:,,,/Icons/SignalStrength/" + (Global.getDeviceRef(0) as DS4Device).Signal + ".png"));
                         }
-                        else if ((Global.getDeviceRef(0) as DS4Device).ConnectionType == ConnectionType.SONYWA)
+                        else if ((Global.getDeviceRef(0) as DS4Device).ConnectionType == ConnectionType.SONYWA || (Global.getDeviceRef(0) as DS4Device).ConnectionType == ConnectionType.USB)
                             Icon1.Source = new BitmapImage(new Uri("pack://application:,,,/ControllerStates/usb-icon-64.png"));
                         else
                         {
-                            // A connection type other than BT or SONYWA gets the gray icon and the
+                            // A connection type other than BT, SONYWA or USB gets the gray icon and the
                             // slot is collapsed. The battery, charge and profile fields below are
                             // still filled in for it.
                             Icon1.Source = new BitmapImage(new Uri("pack://application:,,,/ControllerStates/DS4_C_Gray-icon-64.png"));
@@ -128,6 +129,7 @@ namespace InputMapper.Pages
                     ProfileName1.Content = string.Empty;
                 }
 
+                SignalStrength2.Source = null;
                 if (Global.getDeviceRef(1) != null)
                 {
                     // Slot 2 repeats the slot 1 logic with device index 1 and the "2" controls.
@@ -140,7 +142,7 @@ namespace InputMapper.Pages
                             Icon2.Source = new BitmapImage(new Uri("pack://application:,,,/ControllerStates/wireless-icon-64.png"));
                             SignalStrength2.Source = new BitmapImage(new Uri("pack://application:,,,/Icons/SignalStrength/" + (Global.getDeviceRef(1) as DS4Device).Signal + ".png"));
                         }
-                        else if ((Global.getDeviceRef(1) as DS4Device).ConnectionType == ConnectionType.SONYWA)
+                        else if ((Global.getDeviceRef(1) as DS4Device).ConnectionType == ConnectionType.SONYWA || (Global.getDeviceRef(1) as DS4Device).ConnectionType == ConnectionType.USB)
                             Icon2.Source = new BitmapImage(new Uri("pack://application:,,,/ControllerStates/usb-icon-64.png"));
                         else
                         {
@@ -171,6 +173,7 @@ namespace InputMapper.Pages
                     ProfileName2.Content = string.Empty;
                 }
 
+                SignalStrength3.Source = null;
                 if (Global.getDeviceRef(2) != null)
                 {
                     // Slot 3 repeats the slot 1 logic with device index 2 and the "3" controls.
@@ -183,7 +186,7 @@ namespace InputMapper.Pages
                             Icon3.Source = new BitmapImage(new Uri("pack://application:,,,/ControllerStates/wireless-icon-64.png"));
                             SignalStrength3.Source = new BitmapImage(new Uri("pack://application:,,,/Icons/SignalStrength/" + (Global.getDeviceRef(2) as DS4Device).Signal + ".png"));
                         }
-                        else if ((Global.getDeviceRef(2) as DS4Device).ConnectionType == ConnectionType.SONYWA)
+                        else if ((Global.getDeviceRef(2) as DS4Device).ConnectionType == ConnectionType.SONYWA || (Global.getDeviceRef(2) as DS4Device).ConnectionType == ConnectionType.USB)
                             Icon3.Source = new BitmapImage(new Uri("pack://application:,,,/ControllerStates/usb-icon-64.png"));
                         else
                         {
@@ -214,6 +217,7 @@ namespace InputMapper.Pages
                     ProfileName3.Content = string.Empty;
                 }
 
+                SignalStrength4.Source = null;
                 if (Global.getDeviceRef(3) != null)
                 {
                     // Slot 4 repeats the slot 1 logic with device index 3 and the "4" controls.
@@ -226,7 +230,7 @@ namespace InputMapper.Pages
                             Icon4.Source = new BitmapImage(new Uri("pack://application:,,,/ControllerStates/wireless-icon-64.png"));
                             SignalStrength4.Source = new BitmapImage(new Uri("pack://application:,,,/Icons/SignalStrength/" + (Global.getDeviceRef(3) as DS4Device).Signal + ".png"));
                         }
-                        else if ((Global.getDeviceRef(3) as DS4Device).ConnectionType == ConnectionType.SONYWA)
+                        else if ((Global.getDeviceRef(3) as DS4Device).ConnectionType == ConnectionType.SONYWA || (Global.getDeviceRef(3) as DS4Device).ConnectionType == ConnectionType.USB)
                             Icon4.Source = new BitmapImage(new Uri("pack://application:,,,/ControllerStates/usb-icon-64.png"));
                         else
                         {
@@ -271,10 +275,13 @@ namespace InputMapper.Pages
         }
 
         /// <summary>
-        /// Unloading the page runs no code, so the subscription made in the constructor stays in
-        /// place.
+        /// Unloading the page drops the subscription made in the constructor, so a page that is no
+        /// longer shown is not kept alive and updated.
         /// </summary>
-        private void Page_Unloaded(object sender, RoutedEventArgs e) { }
+        private void Page_Unloaded(object sender, RoutedEventArgs e)
+        {
+            Global.ControllerStatusChange -= UpdateControllerDisplay;
+        }
 
         /// <summary>
         /// Each expander is matched to its device slot by its x:Name, so the names here must stay
@@ -312,8 +319,14 @@ namespace InputMapper.Pages
         }
 
         /// <summary>
-        /// Loading the page runs no code. The first draw happens in the constructor instead.
+        /// The first draw happens in the constructor. Loading the page again after an unload takes
+        /// the subscription back, once, and draws the changes it missed.
         /// </summary>
-        private void Page_Loaded(object sender, RoutedEventArgs e) { }
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            Global.ControllerStatusChange -= UpdateControllerDisplay;
+            Global.ControllerStatusChange += UpdateControllerDisplay;
+            UpdateControllerDisplay(this, EventArgs.Empty);
+        }
     }
 }

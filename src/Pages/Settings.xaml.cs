@@ -42,25 +42,26 @@ namespace InputMapper.Pages
 
         /// <summary>
         /// Reads the 64-bit view of the per-user Winlogon key. It counts as on only when Shell
-        /// starts with this executable's path, so any other shell reads as off.
+        /// starts with this executable's path, quoted or not, so any other shell reads as off.
         /// </summary>
         private bool UseAsShell
         {
             get
             {
-                var key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64).OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Winlogon", false);
-
-                if (key.GetValue("Shell") == null)
-                    return false;
-                else return key.GetValue("Shell").ToString().StartsWith(Assembly.GetExecutingAssembly().Location);
+                using (var key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64).OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Winlogon", false))
+                {
+                    if (key.GetValue("Shell") == null)
+                        return false;
+                    else return key.GetValue("Shell").ToString().TrimStart('"').StartsWith(Assembly.GetExecutingAssembly().Location);
+                }
             }
             set
             {
                 var key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64).OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Winlogon", true);
-                // On writes the unquoted path plus " -shell". Off writes "explorer.exe" back
+                // On writes the quoted path plus " -shell". Off writes "explorer.exe" back
                 // rather than deleting the value.
                 if (value)
-                    try { key.SetValue("Shell", Assembly.GetExecutingAssembly().Location + " -shell"); }
+                    try { key.SetValue("Shell", "\"" + Assembly.GetExecutingAssembly().Location + "\" -shell"); }
                     catch
                     {
                         // When the write throws, the app relaunches itself through "runas" with
@@ -114,6 +115,7 @@ namespace InputMapper.Pages
                             return;
                         }
                     }
+                key.Close();
             }
         }
 
@@ -206,11 +208,11 @@ namespace InputMapper.Pages
                 return;
             }
 
-            // The separator is not a profile, so the previous item is put back. That raises this
-            // handler again, with the old default.
+            // The separator is not a profile, so the previous item, or none, is put back. That
+            // raises this handler again, with the old default or with nothing added.
             if (e.AddedItems[0].ToString() == "────────────────────────────")
             {
-                ((ComboBox)sender).SelectedItem = e.RemovedItems[0];
+                ((ComboBox)sender).SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
                 e.Handled = true;
                 return;
             }
@@ -251,7 +253,14 @@ namespace InputMapper.Pages
             new System.Diagnostics.ProcessStartInfo(tl, "/configure")
             { Verb = "runas" };            
 
-            System.Diagnostics.Process.Start(procInfo);
+            try
+            {
+                System.Diagnostics.Process.Start(procInfo);
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // The user refused the elevation prompt, or Updater.exe is missing.
+            }
         }
 
         private void CPDisB_SelectedColorChanged(Color obj)
