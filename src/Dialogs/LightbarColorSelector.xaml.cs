@@ -15,6 +15,11 @@ namespace InputMapper.Dialogs
     {
         public System.Windows.Media.Color SelectedColor;
 
+        // The hue and saturation of the last colour set with R, G, B or a swatch. Brightness
+        // alone leaves them, so a colour dimmed to black comes back when brightness rises again.
+        private double hue, saturation;
+        private bool brightnessMoving;
+
         public LightbarColorSelector(System.Windows.Media.Color? color = null)
         {
             InitializeComponent();
@@ -43,9 +48,13 @@ namespace InputMapper.Dialogs
             ColorLayer.Opacity = ColorConversion.GetBrightness(SelectedColor);
             
             // Setting this slider fires BrightnessSliderMoved, which writes R, G and B back and
-            // re-enters this handler. The cycle ends because ValueChanged only fires when a
-            // snapped value actually changes.
-            SLBrightness.Value = Convert.ToByte(ColorConversion.GetBrightness(SelectedColor) * 255);
+            // re-enters this handler; while it writes them, hue, saturation and brightness stay as set.
+            if (!brightnessMoving)
+            {
+                double v;
+                ColorConversion.ColorToHSV(ColorConversion.ToWFcolor(SelectedColor), out hue, out saturation, out v);
+                SLBrightness.Value = Convert.ToByte(ColorConversion.GetBrightness(SelectedColor) * 255);
+            }
         }
 
         private void ColorBoxClick(object sender, MouseButtonEventArgs e)
@@ -120,15 +129,16 @@ namespace InputMapper.Dialogs
 
         private void BrightnessSliderMoved(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
         {
-            double h; double s; double v;
-            ColorConversion.ColorToHSV(ColorConversion.ToWFcolor(System.Windows.Media.Color.FromRgb((byte)SLR.Value, (byte)SLG.Value, (byte)SLB.Value)),out h, out s, out v);
+            double v;
             // The slider range 0–255 is mapped to 0–1. For example, 128 / 255 ≈ 0.502.
             v = SLBrightness.Value / 255;
-            var c = ColorConversion.ToWPFcolor(ColorConversion.ColorFromHSV(h,s,v));
+            var c = ColorConversion.ToWPFcolor(ColorConversion.ColorFromHSV(hue, saturation, v));
 
+            brightnessMoving = true;
             SLR.Value = c.R;
             SLG.Value = c.G;
             SLB.Value = c.B;
+            brightnessMoving = false;
         }
 
         private void Ok_Click(object sender, System.Windows.RoutedEventArgs e)

@@ -74,8 +74,8 @@ namespace InputMapper.Dialogs
         }
 
         /// <summary>
-        /// Recomputes NestLevel for every entry from list order, so it must run again after any add
-        /// or move. A Release-only entry or a LoopBegin closes a level before it is drawn, and a
+        /// Recomputes NestLevel for every entry from list order, so it must run again after any add,
+        /// move or delete. A Release-only entry or a LoopBegin closes a level before it is drawn, and a
         /// Press-only entry or a LoopEnd opens one after it. Example: Press A, Press B, Release B,
         /// Release A gives levels 0, 1, 1, 0.
         /// </summary>
@@ -254,9 +254,10 @@ namespace InputMapper.Dialogs
         private void MacroEventDelete_Click(object sender, RoutedEventArgs e)
         {
             var keyEvent = (sender as Button).Tag as keyEvent;
-            // The remaining entries are not re-indented here, so their indents stay as they were
-            // until the next SetIndent call.
+            // Removing a press-only or release-only entry changes the pairing of the rest, so
+            // the remaining entries are re-indented.
             MacroList.Items.Remove(keyEvent);
+            SetIndent();
         }
 
         private void MacroEventMoveUp_Click(object sender, RoutedEventArgs e)
