@@ -53,7 +53,7 @@ namespace InputMapper.Dialogs
             {
                 double v;
                 ColorConversion.ColorToHSV(ColorConversion.ToWFcolor(SelectedColor), out hue, out saturation, out v);
-                SLBrightness.Value = Convert.ToByte(ColorConversion.GetBrightness(SelectedColor) * 255);
+                SLBrightness.Value = Convert.ToByte(v * 255);
             }
         }
 
