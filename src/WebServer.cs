@@ -122,15 +122,14 @@ namespace InputMapper
             {
                 using (var outStream = new MemoryStream())
                 {
-                    using (var Stream = File.Open(_requestURI.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read))
-                    using (var sr = new StreamReader( Stream ) )
+                    using (var fileStream = File.Open(_requestURI.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (var sr = new StreamReader( fileStream ) )
                     {
                         string output = sr.ReadToEnd();
                         output = Regex.Replace(output, @"\$\[(.*?)\]", match => HttpUtility.HtmlEncode(_requestURI.QueryPairs[match.Groups[1].Value]));
                         output = Regex.Replace(output, @"<!--Include:(.*?)-->", match => Encoding.UTF8.GetString(openText(new RequestUri(match.Groups[1].Value)).ToArray()));
                         byte[] byteArray = Encoding.UTF8.GetBytes(output);
-                        MemoryStream stream = new MemoryStream(byteArray);
-                        stream.CopyTo(outStream);
+                        outStream.Write(byteArray, 0, byteArray.Length);
                     }
 
                     return outStream;
@@ -144,12 +143,11 @@ namespace InputMapper
 
         MemoryStream openStream(RequestUri _requestURI)
         {
-            Stopwatch sw = new Stopwatch();
             using (var outStream = new MemoryStream())
             {
-                using (var Stream = File.Open(_requestURI.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (var fileStream = File.Open(_requestURI.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    Stream.CopyTo(outStream);
+                    fileStream.CopyTo(outStream);
                 }
                 return outStream;
             }
@@ -274,9 +272,7 @@ namespace InputMapper
                         Trace.TraceError("500:Function " + Path.GetFileNameWithoutExtension(_requestURI.LocalPath) + " does not exist");
                     }
 
-                    byte[] bresponse = System.Text.Encoding.UTF8.GetBytes(outString);
-                    MemoryStream stream = new MemoryStream(bresponse);
-                    response.SendBuffer(stream.ToArray(), "application/xml");
+                    response.SendBuffer(Encoding.UTF8.GetBytes(outString), "application/xml");
                 }
             }
         }
