@@ -16,11 +16,11 @@ namespace InputMapper
             SpeechRecognizer Recognizer = new SpeechRecognizer();
 
             //Create and load a grammar.   
-            Choices vegetable = new Choices();
-            vegetable.Add(new string[] { "red", "green", "blue" });
+            Choices colors = new Choices();
+            colors.Add(new string[] { "red", "green", "blue" });
 
             GrammarBuilder gb = new GrammarBuilder();
-            gb.Append(vegetable);
+            gb.Append(colors);
 
             Grammar g = new Grammar(gb);
             Recognizer.LoadGrammar(g);
