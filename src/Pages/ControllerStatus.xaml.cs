@@ -114,8 +114,7 @@ namespace InputMapper.Pages
                             BTDisconnect.Visibility = System.Windows.Visibility.Visible;
                         else if (Device.ConnectionType != ConnectionType.BT && BTDisconnect.Visibility != System.Windows.Visibility.Collapsed)
                             BTDisconnect.Visibility = System.Windows.Visibility.Collapsed;
-                        double averageLatency = 0;
-                        averageLatency = (Global.getDeviceRef(ControllerID) as DS4Device).Latency;
+                        double averageLatency = (Global.getDeviceRef(ControllerID) as DS4Device).Latency;
                         LatencyLabel.Content = averageLatency + " ms";
                         // Each bar moves a third of the way toward the new reading. For example,
                         // an old value of 30 and a reading of 90 give (90 + 2*30) / 3 = 50.
@@ -127,10 +126,10 @@ namespace InputMapper.Pages
                         SetDynamicTrackBarValue(SLsixaxisAccelZ, ((ExposedState.AccelZ) + SLsixaxisAccelZ.Value * 2) / 3);
                         // The second X bar shows GyroX times GyroY, smoothed like the others. It
                         // stays at zero whenever GyroZ reads exactly zero.
-                        double temp = 0;
+                        double gyroProduct = 0;
                         if (ExposedState.GyroZ != 0)
-                            temp = (ExposedState.GyroX) * (ExposedState.GyroY);
-                        SetDynamicTrackBarValue(SLsixaxisGyroXb, (temp + SLsixaxisGyroXb.Value * 2) / 3);
+                            gyroProduct = (ExposedState.GyroX) * (ExposedState.GyroY);
+                        SetDynamicTrackBarValue(SLsixaxisGyroXb, (gyroProduct + SLsixaxisGyroXb.Value * 2) / 3);
 
                         UpdateLatencyGraph(Device);
                     }
@@ -139,10 +138,6 @@ namespace InputMapper.Pages
                         StopListening();
                         if (BTDisconnect.Visibility != System.Windows.Visibility.Collapsed) BTDisconnect.Visibility = System.Windows.Visibility.Collapsed;
                     }
-                }
-                else
-                {
-                    DS3Device DS3D = Global.getDeviceRef(ControllerID) as DS3Device;
                 }
             }
             else

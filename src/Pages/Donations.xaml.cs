@@ -16,13 +16,13 @@ namespace InputMapper.Pages
         public Donations()
         {
             InitializeComponent();
-            CalculateDoantions();
+            CalculateDonations();
         }
         /// <summary>
         /// Loads the month's donation figures from the server and fills the labels and progress
         /// bar; any failure leaves the controls as they were.
         /// </summary>
-        private void CalculateDoantions()
+        private void CalculateDonations()
         {
             // Controls may only be touched on their own thread, so a call from another thread
             // re-enters this method through the dispatcher.
@@ -64,7 +64,7 @@ namespace InputMapper.Pages
                 // Invoke is synchronous, so the calling thread waits until the page is filled.
                 GoalProgress.Dispatcher.Invoke((Action)(() =>
                 {
-                    CalculateDoantions();
+                    CalculateDonations();
                 }));
 
             }

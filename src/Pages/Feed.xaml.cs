@@ -33,13 +33,11 @@ namespace InputMapper.Pages
         {
             try
             {
-                HttpWebRequest webRequest;
-                webRequest = (HttpWebRequest)WebRequest.Create("https://controller-tool.example/?format=feed&type=rss");
+                HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create("https://controller-tool.example/?format=feed&type=rss");
                 // Caps the wait for the server at five seconds, since this runs from the
                 // constructor on the UI thread.
                 webRequest.Timeout = 5000;
-                Stream s;
-                s = webRequest.GetResponse().GetResponseStream();
+                Stream s = webRequest.GetResponse().GetResponseStream();
                 XmlDocument doc = new XmlDocument();
                 // With no resolver, external DTDs and entities in the feed are not fetched.
                 doc.XmlResolver = null;

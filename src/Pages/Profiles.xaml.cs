@@ -94,11 +94,11 @@ namespace InputMapper.Pages
 
         private void BNNewProfile_Click(object sender, RoutedEventArgs e)
         {
-            DS4Control.Profile temp = new DS4Control.Profile();
+            DS4Control.Profile newProfile = new DS4Control.Profile();
             // Only the bare name is kept, because SaveProfileToXML and the Profile page both take
             // a profile name rather than a path.
             string profile = System.IO.Path.GetFileNameWithoutExtension(FileHandeling.GetDuplicationFilename(System.IO.Path.Combine(DirPath, "New Profile.xml")));
-            temp.SaveProfileToXML(profile);
+            newProfile.SaveProfileToXML(profile);
             this.NavigationService.Navigate(new Pages.Profile(profile));
         }
 

@@ -119,7 +119,7 @@ namespace InputMapper.Pages
             }
         }
 
-        private void LoadSetings()
+        private void LoadSettings()
         {
             StartWithWindows.IsChecked = _StartWithWindows;
             StartMinimized.IsChecked = Global.getStartMinimized();
@@ -174,7 +174,7 @@ namespace InputMapper.Pages
 
             // Profiles come from a "Profiles" folder under Global.appdatapath.
             DirPath = System.IO.Path.Combine(Global.appdatapath, "Profiles\\");
-            LoadSetings();
+            LoadSettings();
         }
 
         private void StartWithWindows_Checked(object sender, RoutedEventArgs e)
@@ -232,8 +232,6 @@ namespace InputMapper.Pages
 
         private void CMMenuType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var MW = (MainWindow)Application.Current.MainWindow;
-
             Global.MenuType = ((ComboBoxItem)((ComboBox)sender).SelectedItem).Content.ToString();
             Global.Save();
         }
@@ -247,10 +245,10 @@ namespace InputMapper.Pages
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             // Starts Updater.exe from the application folder, elevated, with "/configure".
-            string tl = Path.Combine(Global.getApplicationFolder(), "Updater.exe");
+            string updaterPath = Path.Combine(Global.getApplicationFolder(), "Updater.exe");
 
             System.Diagnostics.ProcessStartInfo procInfo =
-            new System.Diagnostics.ProcessStartInfo(tl, "/configure")
+            new System.Diagnostics.ProcessStartInfo(updaterPath, "/configure")
             { Verb = "runas" };            
 
             try
@@ -278,7 +276,6 @@ namespace InputMapper.Pages
 
         private void CMIconSet_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var MW = (MainWindow)Application.Current.MainWindow;
             Global.Theme = ((ComboBoxItem)((ComboBox)sender).SelectedItem).Content.ToString();
             Global.Save();
         }
@@ -291,8 +288,7 @@ namespace InputMapper.Pages
             Nullable<bool> result = ofdlg.ShowDialog();
             if (result == true)
             {
-                string filename = ofdlg.FileName;
-                ShellPath.Text = filename;
+                ShellPath.Text = ofdlg.FileName;
             }
         }
 
