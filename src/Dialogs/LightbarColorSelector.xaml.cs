@@ -129,9 +129,8 @@ namespace InputMapper.Dialogs
 
         private void BrightnessSliderMoved(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
         {
-            double v;
             // The slider range 0–255 is mapped to 0–1. For example, 128 / 255 ≈ 0.502.
-            v = SLBrightness.Value / 255;
+            double v = SLBrightness.Value / 255;
             var c = ColorConversion.ToWPFcolor(ColorConversion.ColorFromHSV(hue, saturation, v));
 
             brightnessMoving = true;

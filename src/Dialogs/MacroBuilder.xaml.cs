@@ -61,11 +61,11 @@ namespace InputMapper.Dialogs
                     // Enum.Parse throws.
                     if (Macro.Triggers.Contains((DS4Controls)Enum.Parse(typeof(DS4Controls), trigger.Tag.ToString(), true)))
                     {
-                        trigger.Background = new SolidColorBrush(Color.FromArgb((byte)100, (byte)0, (byte)255, (byte)0));
+                        trigger.Background = new SolidColorBrush(Color.FromArgb(100, 0, 255, 0));
                     }
                     else if (Macro.Exclude.Contains((DS4Controls)Enum.Parse(typeof(DS4Controls), trigger.Tag.ToString(), true)))
                     {
-                        trigger.Background = new SolidColorBrush(Color.FromArgb((byte)100, (byte)255, (byte)0, (byte)0));
+                        trigger.Background = new SolidColorBrush(Color.FromArgb(100, 255, 0, 0));
                     }
                 }
             }
@@ -131,11 +131,11 @@ namespace InputMapper.Dialogs
             {
                 var i = x as ListBoxItem;
                 if (i.IsEnabled) {
-                    if (((i.Background as System.Windows.Media.SolidColorBrush).Color == Color.FromArgb((byte)100, (byte)0, (byte)255, (byte)0)))
+                    if (((i.Background as System.Windows.Media.SolidColorBrush).Color == Color.FromArgb(100, 0, 255, 0)))
                     {
                         Macro.Triggers.Add((DS4Controls)Enum.Parse(typeof(DS4Controls), i.Tag.ToString(), true));
                     }
-                    else if(((i.Background as System.Windows.Media.SolidColorBrush).Color == Color.FromArgb((byte)100, (byte)255, (byte)0, (byte)0)))
+                    else if(((i.Background as System.Windows.Media.SolidColorBrush).Color == Color.FromArgb(100, 255, 0, 0)))
                     {
                         Macro.Exclude.Add((DS4Controls)Enum.Parse(typeof(DS4Controls), i.Tag.ToString(), true));
                     }
@@ -149,8 +149,8 @@ namespace InputMapper.Dialogs
             // flags, "Press" sets only Press, and "Release" sets only Release. A single-sided
             // entry changes the indent in SetIndent.
             MacroList.Items.Add(new keyEvent(ActionType.Controller, 0, (sender as Button).Name,
-                (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press")) ? true : false,
-                (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")) ? true : false));
+                ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press"),
+                ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")));
 
             SetIndent();
 
@@ -164,14 +164,14 @@ namespace InputMapper.Dialogs
             if (!Scancode.IsChecked.Value)
             {
                 MacroList.Items.Add(new keyEvent(ActionType.Keyboard, 0, Macros.keyToKeyCode((sender as Button).Content.ToString()).ToString(),
-                    (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press")) ? true : false,
-                    (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")) ? true : false));
+                    ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press"),
+                    ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")));
             }
             else
             {
                 MacroList.Items.Add(new keyEvent(ActionType.DirectInput, 0, Macros.keyToKeyCode((sender as Button).Content.ToString()).ToString(),
-                    (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press")) ? true : false,
-                    (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")) ? true : false));
+                    ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press"),
+                    ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")));
             }
 
             SetIndent();
@@ -183,8 +183,8 @@ namespace InputMapper.Dialogs
         private void MouseButton(object sender, RoutedEventArgs e)
         {
             MacroList.Items.Add(new keyEvent(ActionType.Mouse, 0, (sender as Button).Name,
-                (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press")) ? true : false,
-                (((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")) ? true : false));
+                ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press"),
+                ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Press and Release") || ((PressType.SelectedItem as ComboBoxItem).Content.ToString() == "Release")));
 
             SetIndent();
 
@@ -308,17 +308,17 @@ namespace InputMapper.Dialogs
 
             // The first state is compared with fully transparent white, so the XAML default
             // background has to be that exact colour for the cycle to start at trigger.
-            if ((item.Background as System.Windows.Media.SolidColorBrush).Color == Color.FromArgb((byte)0, (byte)255, (byte)255, (byte)255))
+            if ((item.Background as System.Windows.Media.SolidColorBrush).Color == Color.FromArgb(0, 255, 255, 255))
             {
-                item.Background = new SolidColorBrush(Color.FromArgb((byte)100, (byte)0, (byte)255, (byte)0));
+                item.Background = new SolidColorBrush(Color.FromArgb(100, 0, 255, 0));
             }
-            else if ((item.Background as System.Windows.Media.SolidColorBrush).Color == Color.FromArgb((byte)100, (byte)0, (byte)255, (byte)0))
+            else if ((item.Background as System.Windows.Media.SolidColorBrush).Color == Color.FromArgb(100, 0, 255, 0))
             {
-                item.Background = new SolidColorBrush(Color.FromArgb((byte)100, (byte)255, (byte)0, (byte)0));
+                item.Background = new SolidColorBrush(Color.FromArgb(100, 255, 0, 0));
             }
             else
             {
-                item.Background = new SolidColorBrush(Color.FromArgb((byte)0, (byte)255, (byte)255, (byte)255));
+                item.Background = new SolidColorBrush(Color.FromArgb(0, 255, 255, 255));
             }
         }
 

@@ -15,7 +15,7 @@ namespace InputMapper.Dialogs
     public partial class OffsetWizard : Window
     {
         private string stick;
-        public double OffetAmount;
+        public double OffsetAmount;
 
         public OffsetWizard(string Stick)
         {
@@ -34,10 +34,10 @@ namespace InputMapper.Dialogs
         /// </summary>
         private static double GetAngleDifference(double expected, double actual)
         {
-            var secondAngle = actual - expected;
-            var absValue = Math.Abs(secondAngle);
+            var difference = actual - expected;
+            var absValue = Math.Abs(difference);
             if (absValue <= 180)
-                return absValue == 180 ? absValue : secondAngle;
+                return absValue == 180 ? absValue : difference;
 
             return actual > expected ? absValue - 360 : 360 - absValue;
         }
@@ -123,8 +123,8 @@ namespace InputMapper.Dialogs
 
             double[] angledifs = { GetAngleDifference(expected[0], actual[0]), GetAngleDifference(expected[1], actual[1]), GetAngleDifference(expected[2], actual[2]), GetAngleDifference(expected[3], actual[3]), GetAngleDifference(expected[4], actual[4]), GetAngleDifference(expected[5], actual[5]), GetAngleDifference(expected[6], actual[6]), GetAngleDifference(expected[7], actual[7]) };
             // Average of the eight signed differences, so opposite errors cancel out.
-            OffetAmount = angledifs.Average();
-            TEFinish.Text = "You have completed the offset wizard. Your offset based on your control input is " + Math.Round(OffetAmount, 2) + " degrees.";
+            OffsetAmount = angledifs.Average();
+            TEFinish.Text = "You have completed the offset wizard. Your offset based on your control input is " + Math.Round(OffsetAmount, 2) + " degrees.";
             TCPages.SelectedIndex = TCPages.Items.Count - 1;
         }
     }

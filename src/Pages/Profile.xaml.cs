@@ -73,9 +73,9 @@ namespace InputMapper.Pages
             OffsetWizard dialog = new OffsetWizard(stick) { Owner = Window.GetWindow(this) };
             dialog.ShowDialog();
             if (stick == "left")
-                profile.LeftStickOffset = dialog.OffetAmount;
+                profile.LeftStickOffset = dialog.OffsetAmount;
             else
-                profile.RightStickOffset = dialog.OffetAmount;
+                profile.RightStickOffset = dialog.OffsetAmount;
             ShowProfile();
         }
 
